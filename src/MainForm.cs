@@ -23,6 +23,88 @@ namespace AMP1_16_M
 {
     public partial class MainForm : Form
     {
+        private static readonly Color IndicatorOn = Color.Lime;
+        private static readonly Color IndicatorOff = Color.DarkGreen;
+        private const string ReadmeFileName = "AMP1-16-M Readme.rtf";
+        private const string ManualFileName = "AMP1-16-M Manual.pdf";
+        private cProgrammingFiles ProgrammingFiles;
+        private cVersionSetUnit VsUnit;
+        // Set once the SDI pages hold a setup; setups are not part of this program yet.
+        private bool SdiFormsHaveValidData = false;
+
+        public MainForm()
+        {
+            InitializeComponent();
+
+            Logging = new LogFile(UpdateLogText);
+            UC = new UnitCommands(Logging);
+            ud = new UnitDiscovery(Logging);
+            USB_Mgt = new USBManagement();
+            ProgrammingFiles = new cProgrammingFiles(Logging);
+            Options = new OptionsV2();
+
+            LoadMainFormToolTips();
+            Logging.WriteToLog("");
+            Logging.WriteToLog("AMP1-16-M started");
+            UpdateLogText_Work(true);
+
+            try
+            {
+                USB_Events_Load();
+            }
+            catch (Exception Ex)
+            {
+                Logging.WriteToLog(" - Unable to watch for USB drives being added or removed.  Details: ");
+                Logging.LogError(Ex);
+            }
+
+            UpdateUSBDrives();
+            UnitOptionsDisplay();
+            USBOptionsDisplay();
+        }
+
+        /// <summary>
+        /// The index of the selected unit in UnitsView, -1 when none is selected.
+        /// </summary>
+        private int UnitIndex
+        {
+            get { return (UnitsView.SelectedIndices.Count > 0) ? UnitsView.SelectedIndices[0] : -1; }
+        }
+
+        /// <summary>
+        /// The indicator panel that setFakeTimeOut and the long read flash.
+        /// </summary>
+        private Panel indPanel
+        {
+            get { return _indPanel; }
+            set { _indPanel = value; }
+        }
+
+        public delegate void AddUSB_DriveItemDelegate(object item);
+        public delegate void DefaultUSB_DriveItemDelegate();
+        public delegate string USB_DriveSelectedValueDelegate();
+        public delegate void ClearUSB_DriveItemsDelegate();
+
+        private void UpdateLogText_TextChanged(object sender, EventArgs e)
+        {
+            UpdateLogText_Work();
+        }
+
+        private void btnOpenLog_Click(object sender, EventArgs e)
+        {
+            openExternalFile(Logging.LogPath);
+        }
+
+        private void btnReadme_Click(object sender, EventArgs e)
+        {
+            openExternalFile(ReadmeFileName);
+        }
+
+        private void btnManual_Click(object sender, EventArgs e)
+        {
+            openExternalFile(ManualFileName);
+        }
+
         /// <summary>
         /// Reads one firmware image from the selected unit and saves it as a programming file named
         /// after its part number, extension and the unit's reported version. The PIC reads also
@@ -880,8 +962,7 @@ namespace AMP1_16_M
         /// <param name="seconds">The number of seconds to show the fake time-out.</param>
         private void setFakeTimeOut(int seconds = 1)
         {
-            // Gives roughly ten toggles per second. SpinWait(100) is a short busy loop, not a
-            // fixed delay, so the real duration depends on how fast the machine is.
+            // Ten toggles per second, each a 100 ms wait.
             if (seconds < 1) { seconds = 1; }  // Ensure at least one second of flashing.
 
             // Flash the indicators for ten iteration per second.
@@ -892,7 +973,7 @@ namespace AMP1_16_M
                 // Keeps the UI responsive during the wait. It also means other events, including
                 // clicks, can run inside this call.
                 Application.DoEvents();
-                System.Threading.Thread.SpinWait(100);
+                System.Threading.Thread.Sleep(100);
             }
             if (indPanel != null) { indPanel.BackColor = IndicatorOff; }
         }
@@ -1404,5 +1485,26 @@ namespace AMP1_16_M
             this.Enabled = true;
             this.USB_FileView.Focus();  // Ensure that the form is focused when it's enabled.
         }  // end of btnCreateFlashDriveUpdate
+
+        // ---- STUBS (later issues) ----
+        private bool CheckIfUnitHasBootloaderInstalled(string ip, bool setCurrent) { throw new NotImplementedException(); }
+        private teUnitMode CheckUnitMode(ref string ip) { throw new NotImplementedException(); }
+        private bool BlIsCurrent() { throw new NotImplementedException(); }
+        private void SendManagerVersion() { throw new NotImplementedException(); }
+        private bool PutPicIntoBootloadMode(ref string ip, string mac, teUnitMode mode) { throw new NotImplementedException(); }
+        private ushort GetBootloaderVersion() { throw new NotImplementedException(); }
+        private byte[] LongReadDataOperation(string ip, string mac, UnitCommands.teTcpCommands command, uint size) { throw new NotImplementedException(); }
+        private void ResyncUnitsViewWithSelectedUnit() { throw new NotImplementedException(); }
+        private string UnitIsConnected(string ip) { throw new NotImplementedException(); }
+        private void btnUnitsRefresh_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
+        private void UnitsView_SelectedIndexChanged(object sender, EventArgs e) { throw new NotImplementedException(); }
+        private void btnDisconnectFromRemoteUnit_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
+        private void btnProgammingShowVersions_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
+        private void btnReadGrpxFPGA_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
+        private void btnReadMainFPGA_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
+        private void btnReadBLPICFlash_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
+        private void btnReadPicBlInstaller_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
+        private void DoCheckForUpdates() { throw new NotImplementedException(); }
+        // ---- END STUBS ----
     }  // end class MainForm
 } // end namespace AMP1_16_M
