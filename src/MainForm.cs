@@ -1486,6 +1486,87 @@ namespace AMP1_16_M
             this.USB_FileView.Focus();  // Ensure that the form is focused when it's enabled.
         }  // end of btnCreateFlashDriveUpdate
 
+        /// <summary>
+        /// Clears the units list and scans the network; each unit that answers is listed as it
+        /// arrives.
+        /// </summary>
+        private void btnUnitsRefresh_Click(object sender, EventArgs e)
+        {
+            UnitsView.Items.Clear();
+            UnitOptionsDisplay();
+            ud.Discover(delegate (string[] unit) { UnitsView.BeginInvoke(new Action<string[]>(AddUnitsViewItem), new object[] { unit }); });
+        }
+
+        /// <summary>
+        /// Lists a unit (IP, name, MAC, unit type, IP mask) unless its MAC is listed already.
+        /// </summary>
+        private void AddUnitsViewItem(string[] unit)
+        {
+            foreach (ListViewItem lvi in UnitsView.Items)
+            {
+                if (lvi.SubItems[2].Text == unit[2])
+                {
+                    return;
+                }
+            }
+            UnitsView.Items.Add(new ListViewItem(unit));
+        }
+
+        /// <summary>
+        /// Connects to the unit selected and reads its versions.
+        /// </summary>
+        private void UnitsView_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (-1 != UnitIndex)
+            {
+                bool Error = false;
+                string ip = UnitsView.SelectedItems[0].SubItems[0].Text;
+                GetUnitsVersions(ref ip, ref Error);
+            }
+            UnitOptionsDisplay();
+        }
+
+        private void btnDisconnectFromRemoteUnit_Click(object sender, EventArgs e)
+        {
+            UC.Disconnect();
+        }
+
+        /// <summary>
+        /// Returns ip when UC is connected to that unit or can connect to it, else null.
+        /// </summary>
+        private string UnitIsConnected(string ip)
+        {
+            return (UC.ConnectedIP == ip || UC.Connect(ip)) ? ip : null;
+        }
+
+        /// <summary>
+        /// Refreshes the selected row's IP, name and mask from the unit.
+        /// </summary>
+        private void ResyncUnitsViewWithSelectedUnit()
+        {
+            bool Error = false;
+            cIpInfo IpInfo = null;
+
+            if (-1 == UnitIndex)
+            {
+                return;
+            }
+            ListViewItem Row = UnitsView.SelectedItems[0];
+            string ip = UnitIsConnected(Row.SubItems[0].Text);
+
+            GetIpInfo(ip, ref Error, ref IpInfo);
+            if (!Error)
+            {
+                Row.SubItems[0].Text = IpInfo.IP;
+                Row.SubItems[4].Text = IpInfo.Mask;
+            }
+            string Name = GetUnitName(ip, ref Error);
+            if (!Error)
+            {
+                Row.SubItems[1].Text = Name;
+            }
+        }
+
         // ---- STUBS (later issues) ----
         private bool CheckIfUnitHasBootloaderInstalled(string ip, bool setCurrent) { throw new NotImplementedException(); }
         private teUnitMode CheckUnitMode(ref string ip) { throw new NotImplementedException(); }
@@ -1494,11 +1575,6 @@ namespace AMP1_16_M
         private bool PutPicIntoBootloadMode(ref string ip, string mac, teUnitMode mode) { throw new NotImplementedException(); }
         private ushort GetBootloaderVersion() { throw new NotImplementedException(); }
         private byte[] LongReadDataOperation(string ip, string mac, UnitCommands.teTcpCommands command, uint size) { throw new NotImplementedException(); }
-        private void ResyncUnitsViewWithSelectedUnit() { throw new NotImplementedException(); }
-        private string UnitIsConnected(string ip) { throw new NotImplementedException(); }
-        private void btnUnitsRefresh_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
-        private void UnitsView_SelectedIndexChanged(object sender, EventArgs e) { throw new NotImplementedException(); }
-        private void btnDisconnectFromRemoteUnit_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
         private void btnProgammingShowVersions_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
         private void btnReadGrpxFPGA_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
         private void btnReadMainFPGA_Click(object sender, EventArgs e) { throw new NotImplementedException(); }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using AMP1_16_M.Class;
@@ -68,6 +69,22 @@ namespace AMP1_16_M.Tests
             Pump(0.1);
             Target.PerformClick();
             Pump(0.1);
+        }
+
+        /// <summary>
+        /// Clicks UnitsRefresh and waits for the scan to end.
+        /// </summary>
+        public void RefreshUnits()
+        {
+            int Scans = Regex.Matches(Log, "Units found").Count;
+            Click("UnitsRefresh");
+            Assert.True(WaitFor(() => Regex.Matches(Log, "Units found").Count > Scans), "The scan did not end.");
+        }
+
+        public void SelectUnit(string ip)
+        {
+            Get<ListView>("UnitsView").Items.Cast<ListViewItem>().Single(i => i.Text == ip).Selected = true;
+            Pump(0.2);
         }
 
         public bool WaitFor(Func<bool> condition, double seconds = 10)
