@@ -755,7 +755,9 @@ namespace AMP1_16_M
             }
             else
             {
-                UnitsRefresh.PerformClick();
+                // A direct call: PerformClick does nothing while the button's tab is hidden or the
+                // form is disabled, as it is during a read.
+                btnUnitsRefresh_Click(UnitsRefresh, EventArgs.Empty);
 
                 int i = 0;
                 while (UnitsView.Items.Count < 1 && i < 10)
@@ -1567,19 +1569,170 @@ namespace AMP1_16_M
             }
         }
 
+        private void btnReadGrpxFPGA_Click(object sender, EventArgs e)
+        {
+            ReadAndSaveFlash(UnitCommands.teTcpCommands.TCP_READ_GRAPHICS_FPGA_FLASH);
+        }
+
+        private void btnReadMainFPGA_Click(object sender, EventArgs e)
+        {
+            ReadAndSaveFlash(UnitCommands.teTcpCommands.TCP_READ_MAIN_FPGA_FLASH);
+        }
+
+        private void btnReadBLPICFlash_Click(object sender, EventArgs e)
+        {
+            ReadAndSaveFlash(UnitCommands.teTcpCommands.TCP_READ_PIC_PROGRAM_FLASH);
+        }
+
+        private void btnReadPicBlInstaller_Click(object sender, EventArgs e)
+        {
+            ReadAndSaveFlash(UnitCommands.teTcpCommands.TCP_READ_PIC_BL_INSTALLER);
+        }
+
+        /// <summary>
+        /// Shows the local programming files' versions and, when a unit is selected, its versions.
+        /// </summary>
+        private void btnProgammingShowVersions_Click(object sender, EventArgs e)
+        {
+            string[] Parts = { "Graphics FPGA", "Main FPGA", "Application", "Bootloader" };
+            StringBuilder Text = new StringBuilder("Programming files:" + Environment.NewLine);
+            for (int i = 0; i < Parts.Length; i++)
+            {
+                Text.AppendLine("    " + Parts[i] + ": " + (ProgrammingFiles.GetLocalVersion((cProgrammingFiles.fileTypes)i) ?? "<None>"));
+            }
+
+            if (-1 != UnitIndex)
+            {
+                bool Error = false;
+                string ip = UnitsView.SelectedItems[0].SubItems[0].Text;
+                Text.AppendLine("Unit " + ip + ":");
+                cVersionSetUnit Versions = GetUnitsVersions(ref ip, ref Error, false);
+                if (Error)
+                {
+                    Text.AppendLine("    The versions could not be read.");
+                }
+                else
+                {
+                    cVersionSetUnit.cVersion[] Numbers = { Versions.GraphicsFpgaVersion, Versions.MainFpgaVersion, Versions.ApplicationVersion, Versions.BootloaderVersion };
+                    for (int i = 0; i < Parts.Length; i++)
+                    {
+                        Text.AppendLine("    " + Parts[i] + ": " + Numbers[i].VString);
+                    }
+                }
+            }
+
+            MessageBox.Show(this, Text.ToString(), "Versions", MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+
+        /// <summary>
+        /// The unit's mode, UNIT_MODE_ERROR when it cannot be asked.
+        /// </summary>
+        private teUnitMode CheckUnitMode(ref string ip)
+        {
+            ip = UnitIsConnected(ip);
+            byte[] dsBytes = (null == ip) ? null : UC.UnitSend(UnitCommands.teTcpCommands.TCP_GET_UNIT_MODE);
+            return (null == dsBytes) ? teUnitMode.UNIT_MODE_ERROR : (teUnitMode)dsBytes[0];
+        }
+
+        /// <summary>
+        /// True when the unit reports a bootloader, that is a non-zero bootloader version.
+        /// </summary>
+        private bool CheckIfUnitHasBootloaderInstalled(string ip, bool setCurrent)
+        {
+            bool Error = false;
+            cVersionSetUnit Versions = GetUnitsVersions(ref ip, ref Error, setCurrent);
+            if (Error || 0 == Versions.BootloaderVersion.Number)
+            {
+                Logging.WriteToLog(" -- The unit has no bootloader installed.");
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The unit's bootloader version, 0 when it does not answer.
+        /// </summary>
+        private ushort GetBootloaderVersion()
+        {
+            byte[] dsBytes = UC.UnitSend(UnitCommands.teTcpCommands.TCP_GET_BOOTLOADER_VERSION);
+            return (null == dsBytes || dsBytes.Length < 2) ? (ushort)0 : BitConverter.ToUInt16(dsBytes, 0);
+        }
+
+        /// <summary>
+        /// True from bootloader version 771 on, the version that brought the manager version command.
+        /// </summary>
+        private bool BlIsCurrent()
+        {
+            return GetBootloaderVersion() >= 771;
+        }
+
+        /// <summary>
+        /// Tells the unit this program's version, major and minor in the high and low byte.
+        /// </summary>
+        private void SendManagerVersion()
+        {
+            Version ManagerVersion = Assembly.GetExecutingAssembly().GetName().Version;
+            Logging.WriteToLog(" -- Sending manager version " + ManagerVersion.ToString(2));
+            UC.UnitSend(UnitCommands.teTcpCommands.TCP_MANAGER_VERSION, BitConverter.GetBytes((ushort)(ManagerVersion.Major << 8 | ManagerVersion.Minor)));
+        }
+
+        /// <summary>
+        /// Switches the unit to the mode given and waits for it to restart, then finds it again by
+        /// MAC, reconnects (ip takes its address) and checks that it is in that mode.
+        /// </summary>
+        private bool PutPicIntoBootloadMode(ref string ip, string mac, teUnitMode mode)
+        {
+            Logging.WriteToLog(" -- Switching the unit to " + mode);
+            if (null == UC.UnitSend(UnitCommands.teTcpCommands.TCP_SET_UNIT_MODE, new byte[] { (byte)mode }))
+            {
+                return false;
+            }
+            UC.Disconnect();
+            setFakeTimeOut(3);  // The unit restarts.
+            UnitsViewRefresh();
+            setFakeTimeOut(2);  // Lets the rest of the scan's answers in.
+            SetSelectedUnit(mac);
+            if (-1 != UnitIndex)
+            {
+                ip = UnitsView.SelectedItems[0].SubItems[0].Text;
+            }
+            return mode == CheckUnitMode(ref ip);
+        }
+
+        /// <summary>
+        /// Reads size bytes of flash from the unit in pieces, flashing indPanel; null on failure.
+        /// </summary>
+        private byte[] LongReadDataOperation(string ip, string mac, UnitCommands.teTcpCommands command, uint size)
+        {
+            const uint PieceSize = 32768;
+            byte[] Data = new byte[size];
+
+            Logging.WriteToLog(" -- Reading " + size + " bytes of flash from " + ip + " (" + mac + ")");
+            if (null == UnitIsConnected(ip))
+            {
+                return null;
+            }
+            for (uint Address = 0; Address < size; Address += PieceSize)
+            {
+                ushort Count = (ushort)Math.Min(PieceSize, size - Address);
+                byte[] Request = new byte[6];
+                BitConverter.GetBytes(Address).CopyTo(Request, 0);
+                BitConverter.GetBytes(Count).CopyTo(Request, 4);
+                byte[] Piece = UC.UnitSend(command, Request);
+                if (null == Piece || Piece.Length != Count)
+                {
+                    Logging.WriteToLog(" -- Flash read failed at address " + Address);
+                    return null;
+                }
+                Piece.CopyTo(Data, Address);
+                indPanel.BackColor = setIndicatorFlash(indPanel.BackColor);
+                Application.DoEvents();
+            }
+            indPanel.BackColor = IndicatorOff;
+            return Data;
+        }
+
         // ---- STUBS (later issues) ----
-        private bool CheckIfUnitHasBootloaderInstalled(string ip, bool setCurrent) { throw new NotImplementedException(); }
-        private teUnitMode CheckUnitMode(ref string ip) { throw new NotImplementedException(); }
-        private bool BlIsCurrent() { throw new NotImplementedException(); }
-        private void SendManagerVersion() { throw new NotImplementedException(); }
-        private bool PutPicIntoBootloadMode(ref string ip, string mac, teUnitMode mode) { throw new NotImplementedException(); }
-        private ushort GetBootloaderVersion() { throw new NotImplementedException(); }
-        private byte[] LongReadDataOperation(string ip, string mac, UnitCommands.teTcpCommands command, uint size) { throw new NotImplementedException(); }
-        private void btnProgammingShowVersions_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
-        private void btnReadGrpxFPGA_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
-        private void btnReadMainFPGA_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
-        private void btnReadBLPICFlash_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
-        private void btnReadPicBlInstaller_Click(object sender, EventArgs e) { throw new NotImplementedException(); }
         private void DoCheckForUpdates() { throw new NotImplementedException(); }
         // ---- END STUBS ----
     }  // end class MainForm
