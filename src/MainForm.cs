@@ -2,10 +2,14 @@
 
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
 using System.Diagnostics;
 using System.Drawing;
+using System.Linq;
 using System.Management;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -25,8 +29,8 @@ namespace AMP1_16_M
     {
         private static readonly Color IndicatorOn = Color.Lime;
         private static readonly Color IndicatorOff = Color.DarkGreen;
-        private const string ReadmeFileName = "AMP1-16-M Readme.rtf";
-        private const string ManualFileName = "AMP1-16-M Manual.pdf";
+        private const string ReadmeFileName = "AMP1-16-M_Readme.rtf";
+        private const string ManualFileName = "AMP1-16-M_Manual.html";
         private cProgrammingFiles ProgrammingFiles;
         private cVersionSetUnit VsUnit;
         // Set once the SDI pages hold a setup; setups are not part of this program yet.
@@ -1732,8 +1736,79 @@ namespace AMP1_16_M
             return Data;
         }
 
-        // ---- STUBS (later issues) ----
-        private void DoCheckForUpdates() { throw new NotImplementedException(); }
-        // ---- END STUBS ----
+        /// <summary>
+        /// Downloads from the update site the release's programming files that are missing or
+        /// older locally (or all of them, with rdoUpdateAll), removing each part's older file, and,
+        /// with them or when missing, the release's readme and manual.
+        /// </summary>
+        private void DoCheckForUpdates()
+        {
+            string Site = ConfigurationManager.AppSettings["UpdateSiteAddress"];
+            List<string> Downloaded = new List<string>();
+            bool Error = false;
+            UpdateAppFTP uaf = new UpdateAppFTP();
+
+            this.Enabled = false;
+            Logging.WriteToLog("");
+            Logging.WriteToLog("Checking for updates at " + Site);
+            uaf.ToolBar = "Checking For Updates";
+            uaf.DisplayText = "Reading the release list.";
+            uaf.Show(this);
+            uaf.Refresh();
+
+            try
+            {
+                using (WebClient Web = new WebClient())
+                {
+                    string[] Release = Web.DownloadString(Site + "release.txt").Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                    // The programming files first, so the readme and manual follow any of them.
+                    foreach (string Name in Release.OrderBy(n => !n.EndsWith(".woh")))
+                    {
+                        string Version;
+                        int Type = cProgrammingFiles.ParseProgrammingFileName(Name, out Version);
+                        bool Wanted = (Type >= 0)
+                            ? rdoUpdateAll.Checked || cProgrammingFiles.IsNewer(Version, ProgrammingFiles.GetLocalVersion((cProgrammingFiles.fileTypes)Type))
+                            : Downloaded.Count > 0 || !File.Exists(cProgrammingFiles.getLocalResourceFileNameByLookup(Name));
+                        if (Wanted)
+                        {
+                            uaf.DisplayText = "Downloading " + Name;
+                            uaf.Refresh();
+                            byte[] Data = Web.DownloadData(Site + Uri.EscapeDataString(Name));
+                            if (Type >= 0)
+                            {
+                                cProgrammingFiles.DeleteOldFiles(cProgrammingFiles.PartNumbers[Type]);
+                            }
+                            File.WriteAllBytes(Path.Combine(cProgrammingFiles.ProgrammingPath, Name), Data);
+                            Logging.WriteToLog(" - Downloaded " + Name);
+                            Downloaded.Add(Name);
+                        }
+                    }
+                }
+            }
+            catch (Exception Ex)
+            {
+                Logging.WriteToLog(" - Unable to get the updates from " + Site + ".  Details: ");
+                Logging.LogError(Ex);
+                Error = true;
+            }
+
+            uaf.Close();
+            uaf.Dispose();
+            ProgrammingFiles.Initialize();
+
+            if (Error)
+            {
+                MessageBox.Show(this, "The update site could not be reached.  See log for details.", "Update Failed", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+            else if (0 == Downloaded.Count)
+            {
+                MessageBox.Show(this, "All programming files are up to date.", "Up To Date", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            else
+            {
+                MessageBox.Show(this, "Downloaded:" + Environment.NewLine + string.Join(Environment.NewLine, Downloaded), "Updates Downloaded", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            this.Enabled = true;
+        }
     }  // end class MainForm
 } // end namespace AMP1_16_M

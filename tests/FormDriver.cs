@@ -48,6 +48,11 @@ namespace AMP1_16_M.Tests
             return (T)typeof(MainForm).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
         }
 
+        public object Call(string method, params object[] args)
+        {
+            return typeof(MainForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, args);
+        }
+
         public string Log
         {
             get { return Get<TextBox>("UpdateLogText").Text; }
@@ -87,7 +92,7 @@ namespace AMP1_16_M.Tests
             Pump(0.2);
         }
 
-        public bool WaitFor(Func<bool> condition, double seconds = 10)
+        public static bool WaitFor(Func<bool> condition, double seconds = 10)
         {
             DateTime End = DateTime.Now.AddSeconds(seconds);
             while (!condition() && DateTime.Now < End)

@@ -44,7 +44,7 @@ namespace AMP1_16_M.Tests
             using (FormDriver d = new FormDriver())
             {
                 d.Click("btnReadme");
-                Assert.Contains("AMP1-16-M Readme.rtf could not be found", d.Log);
+                Assert.Contains("AMP1-16-M_Readme.rtf could not be found", d.Log);
             }
         }
     }
