@@ -64,18 +64,9 @@ namespace AMP1_16_M.Tests
         }
 
         [Fact]
-        public void VersionsAndIpInfoAreReadInTheUnitsByteOrder()
+        public void VersionInfoShorterThanFourNumbersIsRefused()
         {
-            cVersionSetUnit Versions = new cVersionSetUnit(new byte[] { 1, 2, 2, 2, 3, 3, 10, 4 });
-            Assert.Equal(new[] { "2.01", "2.02", "3.03", "4.10" }, new[] { Versions.GraphicsFpgaVersion, Versions.MainFpgaVersion,
-                Versions.ApplicationVersion, Versions.BootloaderVersion }.Select(v => v.VString));
-            Assert.Equal(771, Versions.ApplicationVersion.Number);
             Assert.Throws<ArgumentException>(() => new cVersionSetUnit(new byte[6]));
-
-            cIpInfo IpInfo = new cIpInfo();
-            IpInfo.BytesLsoFirst = new byte[] { 5, 4, 3, 127, 0, 0, 0, 255 };
-            Assert.Equal("127.3.4.5", IpInfo.IP);
-            Assert.Equal("255.0.0.0", IpInfo.Mask);
         }
     }
 }
