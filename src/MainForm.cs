@@ -119,6 +119,7 @@ namespace AMP1_16_M
         {
             #region Decleartions
             bool Error = false;
+            bool ReadAttempted = false;  // True once the unit was asked for its flash data.
             byte[] dsBytes = null;
             uint FileSize = 0;
             string CurrUnitIP = null;
@@ -266,6 +267,7 @@ namespace AMP1_16_M
 
             if (!Error)
             {
+                ReadAttempted = true;
                 // Stays null when the switch already flagged an error, so the save step below must
                 // stay behind the same Error check.
                 dsBytes = LongReadDataOperation(CurrUnitIP, CurrUnitMac, Command, FileSize);
@@ -280,7 +282,7 @@ namespace AMP1_16_M
             #region PIC Special Handling
 
             // PIC also has to be put back into operational mode.
-            if (!Error)
+            if (ReadAttempted)
             {
                 if (UnitCommands.teTcpCommands.TCP_READ_PIC_PROGRAM_FLASH == Command)
                 {
@@ -288,8 +290,8 @@ namespace AMP1_16_M
                     {
                         SendManagerVersion();
                     }
-                    // Runs only when the read succeeded. If the read failed after the unit was
-                    // switched to bootload mode, it is not returned to operate mode here.
+                    // Runs whenever the read was attempted, so a failed read also returns the
+                    // unit to operate mode.
                     PutPicIntoBootloadMode(ref CurrUnitIP, CurrUnitMac, teUnitMode.UNIT_MODE_OPERATE);
                 }
             }  // end of special case only for the PIC
@@ -810,9 +812,9 @@ namespace AMP1_16_M
 
         /// <summary>
         /// Rescans until at least as many units are listed as before, with up to 11 retries of
-        /// about 5 seconds each per pass. It then copies each unit's current IP into the batch row
-        /// matched by MAC. The outer loop has no limit, so it repeats for as long as any unit still
-        /// shows 169.254.1.1.
+        /// about 5 seconds each. It then copies each unit's current IP into the batch row matched by
+        /// MAC. While a unit still shows 169.254.1.1 it scans again; after about 11 scans in all it
+        /// stops and returns the rows as they stand.
         /// </summary>
         private BatchProgramming UpdateIPForBatch(BatchProgramming ds)
         {
@@ -821,17 +823,16 @@ namespace AMP1_16_M
             btnUnitsRefresh_Click(this.UnitsRefresh, new EventArgs());
             setFakeTimeOut(6);
 
-            while (true)
+            int i = 0;  // Counts the scans of every pass.
+            while (i < 10)
             {
-                int i = 0;
                 while (UnitsView.Items.Count < CountAtStart)
                 {
-                    UnitsRefresh.PerformClick();
+                    btnUnitsRefresh_Click(this.UnitsRefresh, new EventArgs());
                     setFakeTimeOut(5);
                     if (i >= 10)
                     {
-                        // Gives up waiting for the count. The check below then decides whether the
-                        // IPs can be used.
+                        // Gives up waiting for the count, and the outer loop ends with it.
                         break;
                     }
                     i++;
@@ -869,6 +870,9 @@ namespace AMP1_16_M
                     {
                         break;
                     }
+                    btnUnitsRefresh_Click(this.UnitsRefresh, new EventArgs());
+                    setFakeTimeOut(5);
+                    i++;
                 }
             }
 
@@ -1196,7 +1200,7 @@ namespace AMP1_16_M
         {
             if (selDiskDrive.InvokeRequired)
             {
-                selDiskDrive.Invoke(new USB_DriveSelectedValueDelegate(USB_DriveSelectedValue));
+                return Convert.ToString(selDiskDrive.Invoke(new USB_DriveSelectedValueDelegate(USB_DriveSelectedValue)));
             }
             else
             {
@@ -1204,10 +1208,6 @@ namespace AMP1_16_M
                 // "E:". Throws when nothing is selected.
                 return Convert.ToString(selDiskDrive.Items[selDiskDrive.SelectedIndex]).Substring(0, 2);
             }
-
-            // Reached only from the worker thread. The value returned by Invoke is thrown away, so
-            // callers off the UI thread always get "".
-            return "";
         }
 
 
