@@ -1778,7 +1778,7 @@ namespace AMP1_16_M
                             {
                                 cProgrammingFiles.DeleteOldFiles(cProgrammingFiles.PartNumbers[Type]);
                             }
-                            File.WriteAllBytes(Path.Combine(cProgrammingFiles.ProgrammingPath, Name), Data);
+                            File.WriteAllBytes(cProgrammingFiles.getLocalResourceFileNameByLookup(Name), Data);
                             Logging.WriteToLog(" - Downloaded " + Name);
                             Downloaded.Add(Name);
                         }
