@@ -113,7 +113,7 @@ namespace AMP1_16_M
         public LogFile Logging;
         private UnitDiscovery ud;
         private AMP1_16_M.Class.USBThumbDrive.USBManagement USB_Mgt;
-        private System.Windows.Forms.Panel _indPanel;
+        private System.Windows.Forms.Panel indPanel;
         private bool BulkProgrammingInUse;
         private int SelectRuns;
         private System.Management.ManagementEventWatcher mwe_creation;

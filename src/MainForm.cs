@@ -75,15 +75,6 @@ namespace AMP1_16_M
             get { return (UnitsView.SelectedIndices.Count > 0) ? UnitsView.SelectedIndices[0] : -1; }
         }
 
-        /// <summary>
-        /// The indicator panel that setFakeTimeOut and the long read flash.
-        /// </summary>
-        private Panel indPanel
-        {
-            get { return _indPanel; }
-            set { _indPanel = value; }
-        }
-
         public delegate void AddUSB_DriveItemDelegate(object item);
         public delegate void DefaultUSB_DriveItemDelegate();
         public delegate string USB_DriveSelectedValueDelegate();

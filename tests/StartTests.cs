@@ -15,7 +15,7 @@ namespace AMP1_16_M.Tests
                 Assert.Equal(new[] { "tabSdi1", "tabSdi2", "tabPage3", "tabEthernet", "tabUSB", "tabProgramming", "tabPresets" },
                     d.Get<TabControl>("tabControl").TabPages.Cast<TabPage>().Select(p => p.Name));
                 foreach (FieldInfo f in typeof(MainForm).GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Where(f => typeof(Control).IsAssignableFrom(f.FieldType) && f.Name != "_indPanel"))
+                    .Where(f => typeof(Control).IsAssignableFrom(f.FieldType) && f.Name != "indPanel"))
                 {
                     Assert.True(d.Form == d.Get<Control>(f.Name).FindForm(), f.Name + " is not on the form");
                 }
