@@ -67,11 +67,11 @@ namespace AMP1_16_M.Class
         }
 
         /// <summary>
-        /// True when version is later than than, or than is null (no file).
+        /// True when version is later than current, or current is null (no file).
         /// </summary>
-        public static bool IsNewer(string version, string than)
+        public static bool IsNewer(string version, string current)
         {
-            return than == null || new Version(version) > new Version(than);
+            return current == null || new Version(version) > new Version(current);
         }
 
         public static void DeleteOldFiles(string part)
