@@ -748,7 +748,7 @@ namespace AMP1_16_M
         {
             if (UnitsRefresh.InvokeRequired)
             {
-                UnitsRefresh.Invoke(new UnistViewRefreshDelegate(UnitsViewRefresh));
+                UnitsRefresh.Invoke(new UnitsViewRefreshDelegate(UnitsViewRefresh));
             }
             else
             {
@@ -764,7 +764,7 @@ namespace AMP1_16_M
                 }
             }
         }
-        public delegate void UnistViewRefreshDelegate();
+        public delegate void UnitsViewRefreshDelegate();
 
 
         /// <summary>
