@@ -301,7 +301,7 @@ namespace AMP1_16_M
             {
                 /*** Get File Pathname's ***/
                 // Get Filename to save:
-                string strFilename = cProgrammingFiles.FormatProgrammingFileName(ProgrammingNum, FileExtension, CurrentVersion); ;
+                string strFilename = cProgrammingFiles.FormatProgrammingFileName(ProgrammingNum, FileExtension, CurrentVersion);
                 // Now append the file path in front of it:
                 string Pathname = System.IO.Path.Combine(cProgrammingFiles.ProgrammingPath, strFilename);
 
